@@ -29,12 +29,12 @@ public partial class App : Application
     /// <summary>
     /// Web服务器参数
     /// </summary>
-    public static WebHostParameters WebHostParameters { get; set; } = null!;
+    public static WebHostParameters WebHostParameters { get; set; } = new();
 
     /// <summary>
     /// 服务器IP地址
     /// </summary>
-    public static List<IPAddress> IPAddresses { get; set; } = null!;
+    public static List<IPAddress> IPAddresses { get; set; } = [IPAddress.Loopback];
 
     /// <summary>
     /// 初始化Web服务器

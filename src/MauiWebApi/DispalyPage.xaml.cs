@@ -80,6 +80,7 @@ public partial class DispalyPage : BasePage
     public DispalyPage()
     {
         InitializeComponent();
+        MyCollectionView.ItemTemplate = CreateProductItemTemplate();
         BindingContext = this;
 
         StartMyIPTask();  //获取本机IP

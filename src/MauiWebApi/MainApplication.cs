@@ -1,0 +1,6 @@
+namespace MauiWebApi;
+
+public class MainApplication : MauiApplication
+{
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+}
