@@ -18,6 +18,7 @@ namespace Device;
 public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeech
 {
     const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+    static readonly Rect ScreenBounds = new(0, 0, 1280, 800);
     static bool servingOnLoopback;
     readonly BlockingCollection<Action> queue = new();
     readonly Thread mainThread;
@@ -211,6 +212,7 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
         if (shown != null) ((IPageController)shown).SendDisappearing();
         shown = page;
         ((IPageController)page).SendAppearing();
+        page.Layout(ScreenBounds);
     }
 
     static void CallHidden(object target, string name, params object[] args)

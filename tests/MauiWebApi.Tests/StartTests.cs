@@ -1,0 +1,62 @@
+using MauiPlus;
+using Xunit;
+
+namespace MauiWebApi.Tests;
+
+public class StartTests
+{
+    [Fact]
+    public void BootShowsHomeWithAddressThenEachFlyoutPage()
+    {
+        On.Go("MainPage");
+        Assert.StartsWith($"== {On.TitleAddress}:5000 | Home (MainPage)", On.Screen);
+        foreach (var page in new[] { "DispalyPage", "PlayerPage", "WebViewPage", "ConfigPage" })
+        {
+            On.Go(page);
+            Assert.Contains($"({page})", On.Screen);
+        }
+    }
+
+    [Fact]
+    public void WebViewPageShowsTheDefaultSite()
+    {
+        On.Go("WebViewPage");
+        On.Shows("web: https://" + new NorneZaConfig().GetUrl("Default"));
+    }
+
+    [Fact]
+    public void ConfigSavedOnConfigPageIsReadAtTheNextStart()
+    {
+        try
+        {
+            On.Go("ConfigPage");
+            On.Phone.Command("type RennonoID 127.0.0.1");
+            On.Phone.Command("type CurrencyChar $");
+            On.Phone.Command("type PhotoUrl http://127.0.0.1:9/photos");
+            On.Phone.Command("set QuantityMerger on");
+            On.Phone.Command("set DispatchKeyEvent on");
+            On.Phone.Command(@"type PlayList http://127.0.0.1/a.mp4\n\nhttp://127.0.0.1/b.mp4");
+            On.Phone.Command("tap Save");
+            On.Boot();
+            On.Go("ConfigPage");
+            On.Shows("entry RennonoID: 127.0.0.1\n");
+            On.Shows("entry CurrencyChar: $\n");
+            On.Shows("entry PhotoUrl: http://127.0.0.1:9/photos\n");
+            On.Shows("switch QuantityMerger: on\nlabel: DispatchKeyEvent\nswitch DispatchKeyEvent: on\n");
+            On.Shows("editor PlayList: http://127.0.0.1/a.mp4\nhttp://127.0.0.1/b.mp4\n");
+            Assert.True(AndroidBroadcastReceiver.DispatchKeyEvent);
+
+            On.Phone.Command("set DispatchKeyEvent off");
+            On.Phone.Command("type PlayList ");
+            On.Phone.Command("tap Save");
+            On.Boot();
+            Assert.False(AndroidBroadcastReceiver.DispatchKeyEvent);
+            Assert.Empty(On.NativeApi.Option.PlayList);
+        }
+        finally
+        {
+            On.NativeApi.Option = new();
+            On.NativeApi.Save();
+        }
+    }
+}
