@@ -114,8 +114,9 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
                 return Run(() => Find<Switch>(s => NameOf(s) == args[0], s => s.IsToggled = args[1] == "on"));
             case "intent":
                 var intent = new Intent(args[0]);
-                var value = args[2].Split(" bytes")[0];
-                if (args[2].EndsWith(" bytes")) intent.PutExtra(args[1], Encoding.UTF8.GetBytes(value.Replace("\\n", "\n")));
+                var bytes = args[2].EndsWith(" bytes");
+                var value = (bytes ? args[2][..^" bytes".Length] : args[2]).Replace("\\n", "\n");
+                if (bytes) intent.PutExtra(args[1], Encoding.UTF8.GetBytes(value));
                 else intent.PutExtra(args[1], value);
                 Run(() => Activity.SendBroadcast(intent));
                 return "";
