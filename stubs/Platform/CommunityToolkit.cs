@@ -21,9 +21,8 @@ namespace CommunityToolkit.Maui.Core.Primitives
 {
     public enum MediaElementState { None, Playing, Paused, Stopped }
 
-    public class MediaStateChangedEventArgs(MediaElementState previousState, MediaElementState newState) : EventArgs
+    public class MediaStateChangedEventArgs(MediaElementState newState) : EventArgs
     {
-        public MediaElementState PreviousState { get; } = previousState;
         public MediaElementState NewState { get; } = newState;
     }
 }
@@ -56,7 +55,7 @@ namespace CommunityToolkit.Maui.Views
         {
             var previous = CurrentState;
             CurrentState = state;
-            if (previous != state) StateChanged?.Invoke(this, new MediaStateChangedEventArgs(previous, state));
+            if (previous != state) StateChanged?.Invoke(this, new MediaStateChangedEventArgs(state));
         }
     }
 }

@@ -90,15 +90,7 @@ public class WebApiTests
     }
 
     [Fact]
-    public void PlayListPlaysItsFirstEntryOnPlayerPage()
-    {
-        Go("PlayerPage");
-        Post("playlist", new[] { "http://127.0.0.1/uno.mp4", "http://127.0.0.1/dos.mp4" });
-        Shows("media: http://127.0.0.1/uno.mp4 (Playing)");
-    }
-
-    [Fact]
-    public void PlayerSkipsMissingFilesAndLoopsBackToTheSavedPlayList()
+    public void PlayListPlaysInOrderSkippingMissingFilesThenTheSavedPlayList()
     {
         Go("PlayerPage");
         var clip = Path.Combine(Phone.AppDataDirectory, "clip.mp4");
