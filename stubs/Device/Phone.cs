@@ -2,6 +2,7 @@
 // workload here. It supplies MAUI's main thread and dispatcher, the data and cache folders and
 // speech (printed as text), boots MainApplication and MainActivity, runs the main loop showing the
 // shell's current page, and carries out typed commands on the screen, the scanners and the activity.
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Reflection;
@@ -106,6 +107,13 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
                 Run(() => Shell.GoToAsync("///" + rest)).GetAwaiter().GetResult();
                 Run(() => { });
                 return "";
+            case "tap" when rest == "":
+                Run(() =>
+                {
+                    foreach (var view in Elements(shown).OfType<View>())
+                        foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>()) CallHidden(tap, "SendTapped", view, null);
+                });
+                return "";
             case "tap":
                 return Run(() => Find<Button>(b => b.Text == rest, b => ((IButtonController)b).SendClicked()));
             case "type":
@@ -137,7 +145,7 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
                 Run(() => CallHidden(Activity, "OnResume"));
                 return "";
             default:
-                return "commands: screen | go <page> | tap <button text> | type <name> <text> | set <name> on|off | " +
+                return "commands: screen | go <page> | tap [<button text>] | type <name> <text> | set <name> on|off | " +
                     "intent <action> <extra> <value>[ bytes] | keys <text> | key <F1…F12|Escape> | pause | resume | quit\n";
         }
     }
@@ -150,14 +158,18 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
         return "";
     }
 
-    static IEnumerable<Element> Elements(Element root) =>
+    /// <summary>
+    /// The element and all inside it, as the screen shows them: nothing of an element that isn't visible.
+    /// </summary>
+    static IEnumerable<Element> Elements(Element root) => root is VisualElement { IsVisible: false } ? [] :
         new[] { root }.Concat(((IVisualTreeElement)root).GetVisualChildren().OfType<Element>().SelectMany(Elements));
 
     string NameOf(Element element) => shown.GetType().GetFields(Hidden).FirstOrDefault(f => f.GetValue(shown) == element)?.Name;
 
     public string Screen()
     {
-        var screen = new StringBuilder($"== {Shell.Title} | {Shell.CurrentItem?.Title} ({shown?.GetType().Name})\n");
+        var title = ((IToolbarElement)Shell).Toolbar?.IsVisible == true ? $"{Shell.Title} | " : "";
+        var screen = new StringBuilder($"== {title}{Shell.CurrentItem?.Title} ({shown?.GetType().Name})\n");
         foreach (var element in Elements(shown))
             screen.Append(element switch
             {
@@ -168,10 +180,25 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
                 Image image => $"image: {Describe(image.Source)}\n",
                 WebView web => $"web: {(web.Source as UrlWebViewSource)?.Url}\n",
                 MediaElement media => $"media: {media.Source} ({media.CurrentState}{(media.ShouldMute ? ", muted" : "")})\n",
-                ItemsView list => string.Concat(list.ItemsSource.Cast<object>().Select(item => $"item: {Item(list.ItemTemplate, item)}\n")),
+                ItemsView list => string.Concat(Snapshot((IList)list.ItemsSource).Select(item => $"item: {Item(list.ItemTemplate, item)}\n")),
                 _ => ""
             });
         return screen.ToString();
+    }
+
+    /// <summary>
+    /// The list's items, read by index: the app may change the list from another thread meanwhile,
+    /// which would break an enumeration; an index past a shrunk list ends the reading.
+    /// </summary>
+    static IEnumerable<object> Snapshot(IList list)
+    {
+        for (var i = 0; i < list.Count; i++)
+        {
+            object item;
+            try { item = list[i]; }
+            catch (ArgumentOutOfRangeException) { yield break; }
+            if (item != null) yield return item;
+        }
     }
 
     static string Describe(ImageSource source) => source switch

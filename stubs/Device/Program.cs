@@ -6,4 +6,5 @@ phone.Boot();
 Console.Write(phone.Command("help"));
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
-    Console.Write(phone.Command(line));
+    try { Console.Write(phone.Command(line)); }
+    catch (Exception ex) { Console.WriteLine("error: " + ex.Message); }

@@ -9,12 +9,26 @@ public class StartTests
     public void BootShowsHomeWithAddressThenEachFlyoutPage()
     {
         On.Go("MainPage");
+        On.Phone.Command("tap");
         Assert.StartsWith($"== {On.TitleAddress}:5000 | Home (MainPage)", On.Screen);
         foreach (var page in new[] { "DispalyPage", "PlayerPage", "WebViewPage", "ConfigPage" })
         {
             On.Go(page);
             Assert.Contains($"({page})", On.Screen);
         }
+    }
+
+    [Fact]
+    public void ATapOnTheScreenShowsTheTitleAndControlBarForFiveSeconds()
+    {
+        On.Go("PlayerPage");
+        On.Eventually(() => On.Screen.StartsWith("== Player (PlayerPage)\n"));
+        Assert.Equal("not on this screen\n", On.Phone.Command("tap Skip"));
+        On.Phone.Command("tap");
+        var screen = On.Screen;
+        Assert.StartsWith($"== {On.TitleAddress}:5000 | Player (PlayerPage)\n", screen);
+        Assert.Contains("button: Pause\nbutton: Resume\nbutton: Stop\nbutton: Skip\nbutton: Mute\n", screen);
+        On.Eventually(() => On.Screen is var after && after.StartsWith("== Player (PlayerPage)\n") && !after.Contains("button:"));
     }
 
     [Fact]

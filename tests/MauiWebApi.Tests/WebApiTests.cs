@@ -121,12 +121,15 @@ public class WebApiTests
         Shows("media: http://127.0.0.1/uno.mp4 (Paused)");
         Post("playcontrol/Resume");
         Shows("(Playing)");
+        Phone.Command("tap");
         Phone.Command("tap Pause");
         Shows("(Paused)");
+        Phone.Command("tap");
         Phone.Command("tap Pause");
         Shows("(Playing)");
         Post("playcontrol/Mute");
         Shows("(Playing, muted)");
+        Phone.Command("tap");
         Phone.Command("tap Mute");
         Post("playcontrol/Stop");
         Shows("media: http://127.0.0.1/uno.mp4 (Stopped)");
