@@ -218,6 +218,7 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
 
     void MainLoop()
     {
+        SynchronizationContext.SetSynchronizationContext(new MainThreadContext(this));
         foreach (var action in queue.GetConsumingEnumerable())
         {
             try
@@ -272,6 +273,14 @@ public class Phone : IDispatcher, IDispatcherProvider, IFileSystem, ITextToSpeec
     public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(false);
 
     public Task<IEnumerable<Locale>> GetLocalesAsync() => Task.FromResult(Enumerable.Empty<Locale>());
+
+    /// <summary>
+    /// The main thread's context, as the phone's UI thread has one: an await begun there resumes there.
+    /// </summary>
+    class MainThreadContext(Phone phone) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback work, object state) => phone.Dispatch(() => work(state));
+    }
 
     public Task SpeakAsync(string text, SpeechOptions options = null, CancellationToken cancelToken = default)
     {
