@@ -160,7 +160,8 @@ public partial class DispalyPage : BasePage
 
                 if (_productQueue.TryDequeue(out var product))
                 {
-                    await ProcessProductAsync(product);
+                    // The bound list and properties are changed on the main thread.
+                    await MainThread.InvokeOnMainThreadAsync(() => ProcessProductAsync(product));
                 }
             }
             catch (OperationCanceledException)
@@ -191,9 +192,10 @@ public partial class DispalyPage : BasePage
 
                     Total = "";
                     Message = "";
-                    // A reset also clears the picture. _lastImageKey is left unchanged, so the
-                    // same key sent right after will be skipped.
+                    // A reset also clears the picture and forgets its key, so the same key sent
+                    // right after loads it again.
                     ImageSource = null;
+                    _lastImageKey = null;
                     return;
                 }
 
@@ -244,9 +246,9 @@ public partial class DispalyPage : BasePage
                 {
                     if (product.ID == 0)
                     {
-                        // The new ID is the count plus one. For example, with 4 lines in the list,
-                        // the new line gets ID 5.
-                        product.ID = ProductList.Count + 1;
+                        // The new ID is the highest ID plus one. For example, with lines 1, 2 and 4
+                        // in the list, the new line gets ID 5.
+                        product.ID = ProductList.Where(a => a is not null).Select(a => a.ID).DefaultIfEmpty().Max() + 1;
                         await _semaphore.WaitAsync();
                         try { ProductList.Add(product); }
                         finally { _semaphore.Release(); }
@@ -264,6 +266,9 @@ public partial class DispalyPage : BasePage
                                 await _semaphore.WaitAsync();
                                 try { ProductList.Remove(matchedItem); }
                                 finally { _semaphore.Release(); }
+                                // A delete still carries the new total and message.
+                                if (!string.IsNullOrWhiteSpace(product.Total)) Total = $"Total {product.Total}";
+                                Message = product.Message ?? Message;
                                 return;
                             }
 
@@ -291,8 +296,9 @@ public partial class DispalyPage : BasePage
                     });
                 }
 
-                // 图片加载改为后台任务，fire-and-forget
-                _ = Task.Run(() => SetProductImageAsync(product));
+                // 图片加载 fire-and-forget, started on this (main) thread so the key and debounce
+                // fields change in arrival order
+                _ = SetProductImageAsync(product);
             }
 
             // 更新总价和消息
@@ -349,11 +355,13 @@ public partial class DispalyPage : BasePage
 
             if (!string.IsNullOrEmpty(product.Image))
             {
-                ImageSource = await Ultis.SetImageWithMemoryCacheAsync(product.Image, true);
+                var image = await Ultis.SetImageWithMemoryCacheAsync(product.Image, true);
+                if (!token.IsCancellationRequested) ImageSource = image;
             }
             else if (!string.IsNullOrEmpty(product.Url))
             {
-                ImageSource = await Ultis.SetImageWithMemoryCacheAsync(product.Url, false);
+                var image = await Ultis.SetImageWithMemoryCacheAsync(product.Url, false);
+                if (!token.IsCancellationRequested) ImageSource = image;
             }
             else
             {
@@ -387,7 +395,7 @@ public partial class DispalyPage : BasePage
                 var dummyProduct = new Products
                 {
                     Name = $"商品 {counter}",
-                    Price = $"€ {counter * 10}",
+                    Price = $"{NativeApi.Option.CurrencyChar} {counter * 10}",
                     Remark = $"这是商品 {counter} 的备注",
                     ID = counter,
                     BarCode = counter.ToString()
@@ -395,14 +403,17 @@ public partial class DispalyPage : BasePage
 
                 OnProductListReceived(dummyProduct);
 
-                Total = $"Total € {ProductList.Sum(p => decimal.Parse(p.Price?.TrimStart('€') ?? "0"))}";
+                Total = $"Total {NativeApi.Option.CurrencyChar} {ProductList.Sum(p => decimal.Parse(p.Price?.TrimStart(NativeApi.Option.CurrencyChar?.ToCharArray()) ?? "0"))}";
                 Message = $"Son {ProductList.Count} productos.";
 
                 counter++;
                 await Task.Delay(300);
             }
         }
-        catch { }
+        catch (Exception ex)
+        {
+            Console.WriteLine("Error in demo: " + ex.Message);
+        }
         _isBusy = false;
     }
 

@@ -7,6 +7,7 @@ namespace MauiWebApi;
 public partial class PlayerPage : BasePage
 {
     bool _isPaused;
+    bool _playedSinceRefill; // 自上次重新装入保存的播放列表以来是否播放过
     Queue<string> _playQueue = new Queue<string>(); // 使用队列管理媒体播放顺序
     /// <summary>
     /// Set around remotely driven actions so that a pause they cause does not hide the controls in
@@ -137,8 +138,8 @@ public partial class PlayerPage : BasePage
                     else
                     {
                         Console.WriteLine($"文件不存在: {localFilePath}");
-                        // A missing file is skipped by recursion; a playlist with no playable
-                        // entries loops over the refill below without end.
+                        // A missing file is skipped by recursion; the refill below stops once a
+                        // pass over the saved playlist played nothing.
                         PlayNext(); // 跳过当前文件并继续播放下一个
                         return;
                     }
@@ -147,6 +148,7 @@ public partial class PlayerPage : BasePage
                 {
                     mediaElement.Play();
                     _isPaused = false;
+                    _playedSinceRefill = true;
                 }
                 catch (Exception ex)
                 {
@@ -159,10 +161,12 @@ public partial class PlayerPage : BasePage
         else
         {
             Console.WriteLine("播放列表已完成。");
-            // When the queue empties, the saved playlist is reloaded so playback loops; a list
-            // received remotely is not kept for the loop.
-            if (NativeApi.Option.PlayList != null && NativeApi.Option.PlayList.Any())
+            // When the queue empties, the saved playlist is reloaded so playback loops, as long as
+            // something played since the last reload; a list received remotely is not kept for the
+            // loop.
+            if (_playedSinceRefill && NativeApi.Option.PlayList != null && NativeApi.Option.PlayList.Any())
             {
+                _playedSinceRefill = false;
                 _playQueue = new Queue<string>(NativeApi.Option.PlayList);
                 PlayNext();
             }

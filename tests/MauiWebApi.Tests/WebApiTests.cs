@@ -41,9 +41,15 @@ public class WebApiTests
     {
         Go("DispalyPage");
         Post("products", new { command = "reset" });
+        Post("products", new { command = "listo" });
+        Shows("label: listo\n");
+        var lines = Phone.Run(() => ((DispalyPage)Phone.Shell.CurrentPage).ProductList);
+        var onMainThread = new List<bool>();
+        lines.CollectionChanged += (_, _) => onMainThread.Add(!Phone.IsDispatchRequired);
         Post("products", new { name = "Pan", price = "0.80", quantity = 2, total = "€ 1.60", message = "Gracias" });
         Shows("item: 1 | Pan | 2 | € 0.80\n");
         Shows("label: Total € 1.60\nlabel: Gracias\n");
+        Assert.Equal([true], onMainThread);
     }
 
     [Fact]
@@ -61,7 +67,10 @@ public class WebApiTests
 
             Post("products", new { id = 2, name = "Azúcar", price = "1.10", quantity = 4 });
             Shows("item: 2 | Azúcar | 4 | € 1.10\n");
-            Post("products", new { id = 1, isDelete = true });
+            Post("products", new { id = 1, isDelete = true, total = "€ 4.40", message = "Borrado" });
+            Shows("label: Total € 4.40\nlabel: Borrado\n");
+            Post("products", new { name = "Miel", price = "2.00" });
+            Shows("item: 2 | Azúcar | 4 | € 1.10\nitem: 3 | Miel |  | € 2.00\n");
             Post("products", new { id = 9, isDelete = true, name = "Fantasma" });
             Post("products", new { command = "€ 4.40" });
             Shows("label: € 4.40\n");
@@ -104,6 +113,12 @@ public class WebApiTests
             Shows($"media: {clip} (Playing)");
             Post("playcontrol/Skip");
             Shows("media: http://127.0.0.1/bucle.mp4 (Playing)");
+
+            // A saved play list with nothing playable is tried once, not without end.
+            NativeApi.Option.PlayList = ["/no/such/saved.mp4"];
+            Post("playlist", new[] { "/no/such/file.mp4" });
+            Post("playlist", new[] { "http://127.0.0.1/dos.mp4" });
+            Shows("media: http://127.0.0.1/dos.mp4 (Playing)");
         }
         finally
         {
