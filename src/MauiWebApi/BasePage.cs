@@ -205,8 +205,8 @@ public double HeadFontSize
         MyIP = $"{App.IPAddresses[0]}:5000   ©Rennono 2025";
         // Each call replaces CtsMyIP, so a loop started earlier can only be stopped through its
         // own captured token.
-        CtsMyIP = new CancellationTokenSource();
-        var cancellationToken = CtsMyIP.Token;
+        var cts = CtsMyIP = new CancellationTokenSource();
+        var cancellationToken = cts.Token;
         Task.Run(async () =>
         {
             while (!cancellationToken.IsCancellationRequested)
@@ -219,9 +219,9 @@ public double HeadFontSize
                     }
                    else
                     {
-                        // Cancelling here makes the following delay throw TaskCanceledException,
-                        // which ends the loop.
-                        CtsMyIP?.Cancel();
+                        // Cancelling its own source here makes the following delay throw
+                        // TaskCanceledException, which ends the loop.
+                        cts.Cancel();
                     }
                     await Task.Delay(1000 * 10, cancellationToken);
                 }
@@ -244,7 +244,8 @@ public double HeadFontSize
         if (result != null && result.Count>0)
         {
             App.IPAddresses = result;
-            MyIP = $"{App.IPAddresses[0]}:5000   © Rennono 2025";
+            // The loop runs on a thread-pool thread; the bound text is set on the main thread.
+            MainThread.BeginInvokeOnMainThread(() => MyIP = $"{result[0]}:5000   © Rennono 2025");
             if (App.IPAddresses[0].ToString() != "127.0.0.1")
             {
                 CtsMyIP?.Cancel(); // 请求取消

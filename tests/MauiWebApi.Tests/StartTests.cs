@@ -11,6 +11,14 @@ public class StartTests
         On.Go("MainPage");
         On.Phone.Command("tap");
         Assert.StartsWith($"== {On.TitleAddress}:5000 | Home (MainPage)", On.Screen);
+
+        // The address poll sets the footer on the main thread.
+        var home = On.Phone.Run(() => (BasePage)On.Phone.Shell.CurrentPage);
+        var onMainThread = new List<bool>();
+        home.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(home.MyIP)) onMainThread.Add(!On.Phone.IsDispatchRequired); };
+        On.Phone.Run(() => { App.IPAddresses = [System.Net.IPAddress.Loopback]; home.StartMyIPTask(); });
+        On.Eventually(() => home.MyIP.Contains("© Rennono"));
+        Assert.All(onMainThread, Assert.True);
         foreach (var page in new[] { "DispalyPage", "PlayerPage", "WebViewPage", "ConfigPage" })
         {
             On.Go(page);
