@@ -5,6 +5,7 @@ using Android.Net;
 
 using MauiWebApi.Models;
 using System.Text;
+using System.Text.RegularExpressions;
 
 using MauiWifiManager;
 using CommunityToolkit.Maui.Core.Extensions;
@@ -51,17 +52,18 @@ public static class WifiManager
 				// 去除前缀 "WIFI:" 和后缀 ";;"
 				string wifiData = scannedCode.Substring(5, scannedCode.Length - 7);
 
-				// 按照分号拆分参数
-				string[] parts = wifiData.Split(';');
+				// 按照分号拆分参数; a backslash makes the next character (; : , \) part of the value
+				string[] parts = Regex.Matches(wifiData, @"(?:\\.|[^;\\])+").Select(m => m.Value).ToArray();
+				static string Unescape(string value) => Regex.Replace(value, @"\\(.)", "$1");
 
 				// A repeated key keeps its last value; unknown keys are ignored. The password may
 				// stay empty, as for open networks.
 				foreach (var part in parts)
 				{
 					// 按照键值对分割
-					if (part.StartsWith("S:")) ssid = part.Substring(2);
-					else if (part.StartsWith("T:")) encryptionType = part.Substring(2);
-					else if (part.StartsWith("P:")) password = part.Substring(2);
+					if (part.StartsWith("S:")) ssid = Unescape(part.Substring(2));
+					else if (part.StartsWith("T:")) encryptionType = Unescape(part.Substring(2));
+					else if (part.StartsWith("P:")) password = Unescape(part.Substring(2));
 				}
 
 				// 检查是否至少有 SSID 和加密类型
@@ -93,10 +95,10 @@ public static class WifiManager
 	public static async Task<WifiConnectionResult> ConnectToWifi(string SSID = null, string? password = null)
 	{
 		var response = await CrossWifiManager.Current.GetNetworkInfo();
-		if (response.ErrorCode == WifiErrorCodes.Success)
+		if (response.ErrorCode == WifiErrorCodes.Success && response.Data?.Ssid == SSID)
 		{
 			// Only counts as connected when the current network name matches the requested SSID
-			// exactly; otherwise it falls through to the failure result without connecting.
+			// exactly; on another network, or none, it connects below.
 			if (response != null && response.Data?.Ssid != null && response.Data.Ssid == SSID)
 			{
 				var ipAddress = ConvertToIpAddress(response.Data.IpAddress);
@@ -106,7 +108,7 @@ public static class WifiManager
 		}
 		else
 		{
-			// The connect attempt is made only when the info lookup itself failed.
+			// The connect attempt is made when not already on the requested network.
 			if (SSID != null && password != null)
 			{
 				// 连接WiFi

@@ -13,8 +13,8 @@ namespace MauiPlus
             // 去掉\0字符
             if (string.IsNullOrEmpty(value)) return;
 
-            // Both trims run once in this order, so "abc\r\n" loses only the "\n"; the "\r" stays.
-            value = value.Replace("\0", string.Empty).TrimEnd('\r').TrimEnd('\n');
+            // Trailing carriage returns and line feeds are trimmed, so "abc\r\n" gives "abc".
+            value = value.Replace("\0", string.Empty).TrimEnd('\r', '\n');
 
             // Wi-Fi text is passed to listeners even when DispatchKeyEvent is off; every other
             // value is forwarded only while that flag is set.

@@ -37,6 +37,13 @@ public class ScannerTests
         Shows("label: sin-red:5000\n");
         Phone.Command("intent es.app1.code key WIFI:S:Tienda;T:WPA;P:secreto;;");
         Eventually(() => System.Text.RegularExpressions.Regex.IsMatch(Screen, @"label: \d+\.\d+\.\d+\.\d+:5000\n"));
+
+        // On another network, a scanned code joins the one it names.
+        Post("command?content=sin-red&command=IpAddress");
+        Shows("label: sin-red:5000\n");
+        Phone.Command("intent es.app1.code key WIFI:S:Otra;T:WPA;P:otro;;");
+        Eventually(() => System.Text.RegularExpressions.Regex.IsMatch(Screen, @"label: \d+\.\d+\.\d+\.\d+:5000\n"));
+        Assert.Equal("Otra", MauiWifiManager.CrossWifiManager.Current.GetNetworkInfo().Result.Data.Ssid);
     }
 
     static List<string> Received(Action send)
@@ -54,7 +61,7 @@ public class ScannerTests
     [Fact]
     public void ExtrasAreTakenInOrderAndTrimmed()
     {
-        Assert.Equal(["K1", "D2\r", "B1", "B3"], Received(() =>
+        Assert.Equal(["K1", "D2", "B1", "B3"], Received(() =>
         {
             Send(new Intent("es.app1.code").PutExtra("data", "D1").PutExtra("key", "K1"));
             Send(new Intent("es.app1.code").PutExtra("data", "D2\0\r\n"));
