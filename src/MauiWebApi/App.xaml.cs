@@ -61,7 +61,7 @@ public partial class App : Application
     }
     void Log(string message)
     {
-
+        Console.WriteLine(message);
     }
 
     protected override void OnSleep()

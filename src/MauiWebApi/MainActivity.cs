@@ -77,7 +77,13 @@ public class MainActivity : MauiAppCompatActivity
     protected override void OnPause()
     {
         IsOnResume = false;
-        UnregisterReceiver(receiver);
+        // Every registration may have failed in OnResume, and unregistering a receiver that is not
+        // registered throws.
+        try
+        {
+            UnregisterReceiver(receiver);
+        }
+        catch { }
         base.OnPause();
     }
 
