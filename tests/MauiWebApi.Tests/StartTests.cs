@@ -14,11 +14,11 @@ public class StartTests
 
         // The address poll sets the footer on the main thread.
         var home = On.Phone.Run(() => (BasePage)On.Phone.Shell.CurrentPage);
-        var onMainThread = new List<bool>();
-        home.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(home.MyIP)) onMainThread.Add(!On.Phone.IsDispatchRequired); };
+        var polled = new List<bool>();
+        home.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(home.MyIP) && home.MyIP.Contains("© Rennono")) polled.Add(!On.Phone.IsDispatchRequired); };
         On.Phone.Run(() => { App.IPAddresses = [System.Net.IPAddress.Loopback]; home.StartMyIPTask(); });
-        On.Eventually(() => home.MyIP.Contains("© Rennono"));
-        Assert.All(onMainThread, Assert.True);
+        On.Eventually(() => polled.Count > 0);
+        Assert.Equal([true], polled);
         foreach (var page in new[] { "DispalyPage", "PlayerPage", "WebViewPage", "ConfigPage" })
         {
             On.Go(page);

@@ -92,6 +92,7 @@ public class WebApiTests
     {
         Go("DispalyPage");
         Post("products", new { name = "Viejo", price = "1" });
+        Shows("| Viejo |");
         Post("allproducts", new[] { new { id = 1, name = "Leche", price = "€ 1.15", total = "" }, new { id = 2, name = "Café", price = "€ 3.45", total = "€ 4.60" } });
         Shows("item: 1 | Leche |  | € 1.15\nitem: 2 | Café |  | € 3.45\n");
         Shows("label: Total € 4.60\n");
