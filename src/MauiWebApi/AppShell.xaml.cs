@@ -11,46 +11,46 @@ namespace MauiWebApi;
 
 public partial class AppShell : Shell
 {
-    private string aar = "RennonoDSP";
+    private string _appTitle = "RennonoDSP";
 
     public string AppTitle
     {
-        get => aar;
+        get => _appTitle;
         set
         {
-            if (string.Equals(aar, value, StringComparison.Ordinal))
+            if (string.Equals(_appTitle, value, StringComparison.Ordinal))
                 return;
-            aar = value;
-            OnPropertyChanged("AppTitle");
+            _appTitle = value;
+            OnPropertyChanged(nameof(AppTitle));
         }
     }
 
-    private string aas = "Home";
+    private string _pageHomeTitle = "Home";
 
     public string PageHomeTitle
     {
-        get => aas;
+        get => _pageHomeTitle;
         set
         {
-            if (string.Equals(aas, value, StringComparison.Ordinal))
+            if (string.Equals(_pageHomeTitle, value, StringComparison.Ordinal))
                 return;
-            aas = value;
-            OnPropertyChanged("PageHomeTitle");
+            _pageHomeTitle = value;
+            OnPropertyChanged(nameof(PageHomeTitle));
         }
     }
 
 
-    private bool aat;
+    private bool _navBarIsVisible;
 
     public bool NavBarIsVisible
     {
-        get => aat;
+        get => _navBarIsVisible;
         set
         {
-            if (aat == value)
+            if (_navBarIsVisible == value)
                 return;
-            aat = value;
-            OnPropertyChanged("NavBarIsVisible");
+            _navBarIsVisible = value;
+            OnPropertyChanged(nameof(NavBarIsVisible));
         }
     }
 
@@ -59,49 +59,49 @@ public partial class AppShell : Shell
 
     private string BaseUrl = "https://products.example/";
 
-    private string aau;
+    private string _token;
 
     public string Token
     {
-        get => aau;
+        get => _token;
         set
         {
-            if (string.Equals(aau, value, StringComparison.Ordinal))
+            if (string.Equals(_token, value, StringComparison.Ordinal))
                 return;
-            aau = value;
-            OnPropertyChanged("Token");
+            _token = value;
+            OnPropertyChanged(nameof(Token));
         }
     }
 
 
-    private DisplayService aap;
+    private DisplayService _displayService;
 
-    public DisplayService _displayService
+    public DisplayService DisplayService
     {
         [return: System.Diagnostics.CodeAnalysis.NotNull]
-        get => aap;
+        get => _displayService;
         set
         {
-            if (Equals(aap, value))
+            if (Equals(_displayService, value))
                 return;
-            aap = value;
-            OnPropertyChanged("_displayService");
+            _displayService = value;
+            OnPropertyChanged(nameof(DisplayService));
         }
     }
 
 
-    private NativeApi aaq;
+    private NativeApi _nativeApi;
 
     public NativeApi NativeApi
     {
         [return: System.Diagnostics.CodeAnalysis.NotNull]
-        get => aaq;
+        get => _nativeApi;
         set
         {
-            if (Equals(aaq, value))
+            if (Equals(_nativeApi, value))
                 return;
-            aaq = value;
-            OnPropertyChanged("NativeApi");
+            _nativeApi = value;
+            OnPropertyChanged(nameof(NativeApi));
         }
     }
 
@@ -110,7 +110,7 @@ public partial class AppShell : Shell
         InitializeComponent();
         AppTitle = App.IPAddresses[0] + ":5000";
         NavBarIsVisible = false;
-        _displayService = MauiProgram.Services.GetRequiredService<DisplayService>();
+        DisplayService = MauiProgram.Services.GetRequiredService<DisplayService>();
         NativeApi = MauiProgram.Services.GetRequiredService<NativeApi>();
         BindingContext = this;
 
@@ -119,8 +119,8 @@ public partial class AppShell : Shell
         Routing.RegisterRoute(nameof(PlayerPage), typeof(PlayerPage));
         Routing.RegisterRoute(nameof(WebViewPage), typeof(WebViewPage));
         Routing.RegisterRoute(nameof(ConfigPage), typeof(ConfigPage));
-        _displayService.NavigateTo += OnNavigateTo;
-        _displayService.OnBroadcastReceived += OnBroadcastReceived;
+        DisplayService.NavigateTo += OnNavigateTo;
+        DisplayService.OnBroadcastReceived += OnBroadcastReceived;
         AndroidBroadcastReceiver.OnBroadcastReceived += OnBroadcastReceived;
         AndroidBroadcastReceiver.DispatchKeyEvent = NativeApi.Option.DispatchKeyEvent;
     }
@@ -129,10 +129,10 @@ public partial class AppShell : Shell
     {
         base.OnDisappearing();
 
-        if (_displayService != null)
+        if (DisplayService != null)
         {
-            _displayService.NavigateTo -= OnNavigateTo;
-            _displayService.OnBroadcastReceived -= OnBroadcastReceived;
+            DisplayService.NavigateTo -= OnNavigateTo;
+            DisplayService.OnBroadcastReceived -= OnBroadcastReceived;
         }
         // The Android receiver's event is static, so the handler must be removed here or it keeps
         // this shell alive.
@@ -167,13 +167,13 @@ public partial class AppShell : Shell
         // and the product URL see only the scanned text.
         value = value.Replace("\0", string.Empty);
         // verificar si es conexion
-        WifiConnectionResult rp = await WifiManager.HandleScannedCode(value);
+        WifiConnectionResult wifiResult = await WifiManager.HandleScannedCode(value);
 
         // A code that Wi-Fi handling accepts is never looked up as a product; only the resulting
         // IP address is passed on as a command.
-        if (rp.Result)
+        if (wifiResult.Result)
         {
-            await _displayService.SetCommand((rp.IPAddress, EnumCommand.IpAddress));
+            await DisplayService.SetCommand((wifiResult.IPAddress, EnumCommand.IpAddress));
             return;
         }
 
@@ -211,7 +211,7 @@ public partial class AppShell : Shell
             {
                 Console.WriteLine("Product not found (404).");
                 var res = new Product() { Name = "No se encontró el producto" };
-                await _displayService.SetProduct(res);
+                await DisplayService.SetProduct(res);
                 return;
             }
 
@@ -219,26 +219,26 @@ public partial class AppShell : Shell
             // the configured currency character and has two decimals, e.g. "$ 1,234.50".
             if (response != null && response.Items != null && response.Items.Count > 0)
             {
-                var ls = response.Items.First();
-                var res = new Product() { Name = ls.ProductName, Price = $"{NativeApi.Option.CurrencyChar} {ls.UnitPrice:n2}" };
+                var item = response.Items.First();
+                var res = new Product() { Name = item.ProductName, Price = $"{NativeApi.Option.CurrencyChar} {item.UnitPrice:n2}" };
                 // A new Product has no Url yet, so the photo address is built as PhotoUrl + "/" +
                 // barcode + ".jpg" whenever PhotoUrl is set.
                 if (string.IsNullOrWhiteSpace(res.Url))
                     if (!string.IsNullOrWhiteSpace(NativeApi.Option.PhotoUrl))
-                        res.Url = NativeApi.Option.PhotoUrl + "/" + ls.BarCode + ".jpg";
-                await _displayService.SetProduct(res);
+                        res.Url = NativeApi.Option.PhotoUrl + "/" + item.BarCode + ".jpg";
+                await DisplayService.SetProduct(res);
             }
             else
             {
                 var res = new Product() { Name = "No se encontró el producto" };
-                await _displayService.SetProduct(res);
+                await DisplayService.SetProduct(res);
             }
         }
         catch (Exception ex)
         {
             Console.WriteLine("Error: " + ex.Message);
             var res = new Product() { Name = "No se encontró el producto" };
-            await _displayService.SetProduct(res);
+            await DisplayService.SetProduct(res);
         }
 
     }
