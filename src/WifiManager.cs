@@ -102,7 +102,7 @@ public static class WifiManager
 			if (response != null && response.Data?.Ssid != null && response.Data.Ssid == SSID)
 			{
 				var ipAddress = ConvertToIpAddress(response.Data.IpAddress);
-				Application.Current?.MainPage?.DisplayAlert(ipAddress, $"已经连接到此 WiFi", "Ok");
+				Application.Current?.MainPage?.DisplayAlert(ipAddress, "已经连接到此 WiFi", "Ok");
 				return new WifiConnectionResult(true, ipAddress);
 			}
 		}
@@ -112,13 +112,12 @@ public static class WifiManager
 			if (SSID != null && password != null)
 			{
 				// 连接WiFi
-				var connectTask =  CrossWifiManager.Current.ConnectWifi(SSID, password) ;
-				response = await connectTask ;
+				response = await CrossWifiManager.Current.ConnectWifi(SSID, password);
 				if (response.ErrorCode == WifiErrorCodes.Success)
 				{
 					var info = await CrossWifiManager.Current.GetNetworkInfo();
 					var ipAddress = ConvertToIpAddress( info?.Data?.IpAddress);
-					Application.Current?.MainPage?.DisplayAlert(ipAddress, $"连接到 WiFi", "Ok");
+					Application.Current?.MainPage?.DisplayAlert(ipAddress, "连接到 WiFi", "Ok");
 					// An address outside 192.* (including empty) triggers a restart, which kills
 					// the process, so the return below may never run.
 					if (!ipAddress.StartsWith("192"))

@@ -39,7 +39,7 @@ namespace MauiPlus
             try
             {
                 using var httpClient = new HttpClient();
-                return NorneZaConfig.FromString(await httpClient.GetStringAsync("https://git.apps.example/config/"));
+                return FromString(await httpClient.GetStringAsync("https://git.apps.example/config/"));
             }
             catch(Exception e)
             {
@@ -70,7 +70,7 @@ namespace MauiPlus
 
         public override string ToString()
         {
-            return MauiWebApi.Services.Ultis.ObjectToJsonIndented(this);
+            return Ultis.ObjectToJsonIndented(this);
         }
 
         public string ToBase64String()
@@ -81,7 +81,7 @@ namespace MauiPlus
         {
             try
             {
-                return System.Text.Json.JsonSerializer.Deserialize<NorneZaConfig>(json) ?? new NorneZaConfig();
+                return JsonSerializer.Deserialize<NorneZaConfig>(json) ?? new NorneZaConfig();
             }
             catch (Exception ex)
             {
@@ -95,7 +95,7 @@ namespace MauiPlus
                 var bytes = Convert.FromBase64String(base64);
                 string text = NativeApi.DecodeFromUtf8Bytes(bytes);
                 // 再将 text 转成 NorneZaConfig 对象
-                return System.Text.Json.JsonSerializer.Deserialize<NorneZaConfig>(text) ?? new NorneZaConfig();
+                return JsonSerializer.Deserialize<NorneZaConfig>(text) ?? new NorneZaConfig();
 
             }
             catch (Exception ex)

@@ -11,13 +11,12 @@ public partial class BarcodeScannerPage : ContentPage
     public BarcodeScannerPage()
     {
         InitializeComponent();
-        Microsoft.Maui.Controls.Page page = this;
-        page.On<iOS>().SetUseSafeArea(true);
+        On<iOS>().SetUseSafeArea(true);
     }
     private async void CancelButton_Clicked(object sender, EventArgs e)
     {
         Console.WriteLine("取消扫码结果");
-        SetScannig(false);
+        SetScanning(false);
         // Closes this page as a modal, so it must have been opened with PushModalAsync.
         await Navigation.PopModalAsync();
     }
@@ -30,7 +29,7 @@ public partial class BarcodeScannerPage : ContentPage
     {
      
     }
-    public void SetScannig(bool isScanning)
+    public void SetScanning(bool isScanning)
     {
 
     }

@@ -110,8 +110,8 @@ public class MainActivity : MauiAppCompatActivity
                 }
             }
             else if (e.KeyCode == Keycode.Escape
-                || (int)e.KeyCode >= (int)Keycode.F1
-                    && (int)e.KeyCode <= (int)Keycode.F12
+                || e.KeyCode >= Keycode.F1
+                    && e.KeyCode <= Keycode.F12
                 )
             {
                 // Escape and F1 to F12 are forwarded by key name at once and do not touch the

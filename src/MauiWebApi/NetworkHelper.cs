@@ -23,7 +23,7 @@ public static class NetworkHelper
              .ToArray();
 
 
-        if (networkInterfaces.Count() is 0)
+        if (networkInterfaces.Length is 0)
         {
             return null;
         }

@@ -71,7 +71,7 @@ public partial class PlayerPage : BasePage
         {
             OnHideControl();
         }
-        Console.WriteLine($"MediaElement_StateChanged => {e.NewState.ToString()}");
+        Console.WriteLine($"MediaElement_StateChanged => {e.NewState}");
     }
     private void OnPlayListReceived(List<string> playList)
     {
