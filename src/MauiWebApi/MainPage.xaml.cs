@@ -5,7 +5,7 @@ using MauiWebApi.Services;
 namespace MauiWebApi;
 public partial class MainPage : BasePage
 {
-    #region .
+    #region 属性
     public Product Product
     {
         get => product;
