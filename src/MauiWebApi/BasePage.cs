@@ -66,7 +66,7 @@ public class BasePage : ContentPage, INotifyPropertyChanged
             }
         }
     }
-public readonly DisplayService _displayService;
+    public readonly DisplayService _displayService;
     public BasePage()
     {
         // One-shot timer: five seconds after the last reset both bars are hidden; AutoReset is
@@ -87,84 +87,84 @@ public readonly DisplayService _displayService;
         NativeApi = MauiProgram.Services.GetRequiredService<NativeApi>();
     }
     private double _headFontSize = 35;
-public double HeadFontSize
+    public double HeadFontSize
     {
-            get => _headFontSize;
-            set
-            {
-                if (_headFontSize != value)
-                {
-                    _headFontSize = value;
-                    OnPropertyChanged(nameof(HeadFontSize));
-                }
-            }
-        }
-      private double _subHeadFontSize = 20;
-        public double SubHeadFontSize
+        get => _headFontSize;
+        set
         {
-            get => _subHeadFontSize;
-            set
+            if (_headFontSize != value)
             {
-                if (_subHeadFontSize != value)
-                {
-                    _subHeadFontSize = value;
-                    OnPropertyChanged(nameof(SubHeadFontSize));
-                }
+                _headFontSize = value;
+                OnPropertyChanged(nameof(HeadFontSize));
             }
         }
-   private double _nameFontSize = 40;
-        public double NameFontSize
+    }
+    private double _subHeadFontSize = 20;
+    public double SubHeadFontSize
+    {
+        get => _subHeadFontSize;
+        set
         {
-            get => _nameFontSize;
-            set
+            if (_subHeadFontSize != value)
             {
-                if (_nameFontSize != value)
-                {
-                    _nameFontSize = value;
-                    OnPropertyChanged(nameof(NameFontSize));
-                }
+                _subHeadFontSize = value;
+                OnPropertyChanged(nameof(SubHeadFontSize));
             }
         }
+    }
+    private double _nameFontSize = 40;
+    public double NameFontSize
+    {
+        get => _nameFontSize;
+        set
+        {
+            if (_nameFontSize != value)
+            {
+                _nameFontSize = value;
+                OnPropertyChanged(nameof(NameFontSize));
+            }
+        }
+    }
 
-        private double _priceFontSize = 30;
-        public double PriceFontSize
+    private double _priceFontSize = 30;
+    public double PriceFontSize
+    {
+        get => _priceFontSize;
+        set
         {
-            get => _priceFontSize;
-            set
+            if (_priceFontSize != value)
             {
-                if (_priceFontSize != value)
-                {
-                    _priceFontSize = value;
-                    OnPropertyChanged(nameof(PriceFontSize));
-                }
+                _priceFontSize = value;
+                OnPropertyChanged(nameof(PriceFontSize));
             }
         }
-           private double _bodyFontSize = 40;
-        public double BodyFontSize
+    }
+    private double _bodyFontSize = 40;
+    public double BodyFontSize
+    {
+        get => _bodyFontSize;
+        set
         {
-            get => _bodyFontSize;
-            set
+            if (_bodyFontSize != value)
             {
-                if (_bodyFontSize != value)
-                {
-                    _bodyFontSize = value;
-                    OnPropertyChanged(nameof(BodyFontSize));
-                }
+                _bodyFontSize = value;
+                OnPropertyChanged(nameof(BodyFontSize));
             }
         }
-        private double _footFontSize = 30;
-        public double FootFontSize
+    }
+    private double _footFontSize = 30;
+    public double FootFontSize
+    {
+        get => _footFontSize;
+        set
         {
-            get => _footFontSize;
-            set
+            if (_footFontSize != value)
             {
-                if (_footFontSize != value)
-                {
-                    _footFontSize = value;
-                    OnPropertyChanged(nameof(FootFontSize));
-                }
+                _footFontSize = value;
+                OnPropertyChanged(nameof(FootFontSize));
             }
         }
+    }
     private string _myIP;
     public string MyIP
     {
@@ -217,7 +217,7 @@ public double HeadFontSize
                     {
                         await QueryAsync();
                     }
-                   else
+                    else
                     {
                         // Cancelling its own source here makes the following delay throw
                         // TaskCanceledException, which ends the loop.
